@@ -168,6 +168,7 @@ public class EarBehavior : EnemyAI
     {
         this.audioSource.PlayOneShot(BigEar.BigEarPlugin.instance.assetBundle.LoadAsset<AudioClip>("Assets/Ear/HardWalk.mp3"));
         if (!targetPlayer.isInsideFactory) SetModRoam();
+        else if (Vector3.Distance(this.eye.position, targetPlayer.transform.position) < HIT_RANGE) TryHit(targetPlayer, true);
     }
 
 

@@ -145,7 +145,7 @@ public class EarTests
     }
 
     [Fact]
-    public void AnotherLoudNoiseWhileStunnedWithNoNodeRushesInARage()
+    public void AnotherLoudNoiseWhileStunnedWithNoNodeRushesInARageAndHitsViolently()
     {
         Tick();
         Noise(7);
@@ -156,6 +156,8 @@ public class EarTests
         Assert.Equal(9f, ear.agent.speed);
         Assert.True(ear.movingTowardsTargetPlayer);
         Assert.Same(player, ear.targetPlayer);
+        Tick(4);
+        Assert.Equal(80, player.health);
 
         player.isInsideFactory = false;
         Tick();
