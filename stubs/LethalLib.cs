@@ -35,9 +35,7 @@ namespace LethalLib.Modules
             public int rarity;
             public Levels.LevelTypes spawnLevels;
             public SpawnType spawnType;
-            public string[] spawnLevelOverrides;
             public TerminalNode terminalNode;
-            public TerminalKeyword infoKeyword;
         }
 
         // The enemies the game spawns from.
@@ -45,7 +43,7 @@ namespace LethalLib.Modules
 
         public static void RegisterEnemy(EnemyType enemy, int rarity, Levels.LevelTypes levelFlags, SpawnType spawnType, string[] spawnLevelOverrides, TerminalNode infoNode, TerminalKeyword infoKeyword)
         {
-            spawnableEnemies.Add(new SpawnableEnemy { enemy = enemy, rarity = rarity, spawnLevels = levelFlags, spawnType = spawnType, spawnLevelOverrides = spawnLevelOverrides, terminalNode = infoNode, infoKeyword = infoKeyword });
+            spawnableEnemies.Add(new SpawnableEnemy { enemy = enemy, rarity = rarity, spawnLevels = levelFlags, spawnType = spawnType, terminalNode = infoNode });
         }
     }
 }

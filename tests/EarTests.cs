@@ -35,6 +35,14 @@ public class EarTests
         ear.DetectNoise(ear.transform.position, loudness, 0, noiseID);
     }
 
+    // Observes the player, then hears a noise of 7.
+    private void Stun()
+    {
+        Tick();
+        Noise(7);
+        Tick();
+    }
+
     private bool Trigger(string trigger)
     {
         return ear.GetComponentInChildren<Animator>().GetBool(trigger);
@@ -110,9 +118,7 @@ public class EarTests
     [Fact]
     public void ALoudNoiseStunsItForThreeSeconds()
     {
-        Tick();
-        Noise(7);
-        Tick();
+        Stun();
         Assert.True(Trigger("StunTrigger"));
         Assert.Equal(0f, ear.agent.speed);
         Tick(30);
@@ -129,9 +135,7 @@ public class EarTests
         ear.allAINodes.Add(far);
         ear.allAINodes.Add(new GameObject());
         Random.InitState(0);
-        Tick();
-        Noise(7);
-        Tick();
+        Stun();
         Noise(7);
         Tick();
         Assert.Same(far.transform, ear.targetNode);
@@ -147,9 +151,7 @@ public class EarTests
     [Fact]
     public void AnotherLoudNoiseWhileStunnedWithNoNodeRushesInARageAndHitsViolently()
     {
-        Tick();
-        Noise(7);
-        Tick();
+        Stun();
         Noise(7);
         Tick();
         Assert.True(Trigger("RunTrigger"));
