@@ -8,7 +8,7 @@ public class EarBehavior : EnemyAI
     private const float MINIMUM_NOISE_LEVEL_TO_FLEE = 7f;               // minimum killing-noise intensity to recieve (used to flee because stunned)
     private const float MINIMUM_NOISE_LEVEL_TO_AGGRO = 1f;              // minimum noise intensity to recieve (used to aggro)
     private const float PLAYER_VOICE_STRENGTH_MULTIPLICATOR = 10f;      // player voice multiplicator (industrial ear)
-    private const float PLAYER_VOICE_ID = 75f;                          // player voice id of noise (industrial ear)
+    private const int PLAYER_VOICE_ID = 75;                             // player voice id of noise (industrial ear)
     private const float CHASING_SPEED = 7f;                             // enemy normal chasing speed
     private const float ULTRA_VENERE_CHASING_SPEED = 9f;                // enemy venere chasing speed
     private const float ROAMING_SPEED = 3f;                             // enemy roaming speed
