@@ -297,13 +297,13 @@ public class EarBehavior : EnemyAI
     private void TryHit(PlayerControllerB playerToHit, bool isViolent = false)
     {
         if (HIT_INTERVAL > this.currentHitInterval)
-        { 
+        {
             this.currentHitInterval++;
             return;
         }
         this.currentHitInterval = 0;
-           if (isViolent) playerToHit.DamagePlayer(VIOLENT_HIT_STRENGTH);
-           else playerToHit.DamagePlayer(NORMAL_HIT_STRENGTH);
+        if (isViolent) playerToHit.DamagePlayer(VIOLENT_HIT_STRENGTH);
+        else playerToHit.DamagePlayer(NORMAL_HIT_STRENGTH);
     }
 
     public override void DetectNoise(Vector3 noisePosition, float noiseLoudness, int timesPlayedInOneSpot = 0, int noiseID = 0)
